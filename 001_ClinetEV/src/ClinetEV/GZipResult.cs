@@ -1,0 +1,22 @@
+namespace ClinetEV
+{
+    /// <summary>
+    /// Fields start at null, zero or false until a caller fills them.
+    /// </summary>
+    public class GZipResult
+    {
+        public GZipFileInfo[] Files = null;
+        public int FileCount = 0;
+
+        public long TempFileSize = 0;
+        public long ZipFileSize = 0;
+        public int CompressionPercent = 0;
+
+        public string TempFile = null;
+        public string ZipFile = null;
+
+        public bool TempFileDeleted = false;
+
+        public bool Errors = false;
+    }
+}
