@@ -15,7 +15,7 @@ namespace Clent2
             return "TFT_BMP";
         }
 
-        private static System.IO.Ports.SerialPort uart = new System.IO.Ports.SerialPort();
+        internal static System.IO.Ports.SerialPort uart = new System.IO.Ports.SerialPort();
         //初始化串口
         public static byte UartInit()
         {

@@ -4,6 +4,16 @@ using System.Runtime.InteropServices;
 namespace ClinetEV
 {
     /// <summary>
+    /// Win32 的 POINT 结构，GetCursorPos 用。
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct POINT
+    {
+        public int X;
+        public int Y;
+    }
+
+    /// <summary>
     /// Thin public wrappers over the gdi32 and user32 calls, so other classes can free a GDI handle
     /// and read or move the cursor.
     /// </summary>

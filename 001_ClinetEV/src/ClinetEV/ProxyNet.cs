@@ -12,7 +12,6 @@ using System.IO;
 using System.Windows.Interop;
 
 using System.Timers;
-using SD.Tools;
 using Newtonsoft.Json.Linq;
 
 namespace ClinetEV

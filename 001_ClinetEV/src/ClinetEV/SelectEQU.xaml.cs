@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Net.Sockets;
 using System.Net;
 using System.Threading;
-using SD.Tools;
 using System.Timers;
 
 namespace ClinetEV

@@ -14,7 +14,6 @@ using System.Net.Sockets;
 using System.Diagnostics;
 using System.Net;
 using CoustomAPI;
-using utils;
 using System.Windows.Threading;
 using System.Net.NetworkInformation;
 using System.IO;

@@ -408,6 +408,30 @@ namespace ClinetEV
         }
 
 
+        //从机构人员列表（OrgPerson）取出每人的工号，生成名单：4字节工号校验，5字节人员标识
+        public void GetAllStaffMessage(string backdat)
+        {
+            string[] persons = backdat.Replace("\"", "").Replace("[", "").Replace("]", "").Split('}');
+            int n = 0;
+            for (int k = 0; k < persons.Length && n < 80; k++)
+            {
+                string num = "";
+                foreach (string f in persons[k].Replace("{", "").Split(','))
+                {
+                    string[] kv = f.Split(':');
+                    if (kv.Length > 1 && kv[0].Trim() == "Num") num = kv[1].Trim();
+                }
+                if (num == "") continue;
+                byte[] crc = System.BitConverter.GetBytes(Convert.ToUInt32(CommFun.Md5Hash(num).Substring(8, 8), 16));
+                byte[] md5 = System.Text.Encoding.Default.GetBytes(CommFun.Md5Hash(persons[k]));
+                StaffNumber[n] = num;
+                for (int m = 0; m < 4; m++) StaffMess[n, m] = crc[m];
+                for (int m = 0; m < 5; m++) StaffMess[n, m + 4] = md5[m + 27];
+                n++;
+            }
+            for (; n < 80; n++) StaffNumber[n] = null;
+        }
+
         public string onLogonTft(string backdat)
         {
             string name = null;

@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ClinetEV.Tests
+{
+    public class CommFunTests
+    {
+        [Fact]
+        public void SettingsAreWrittenAndReadByKey()
+        {
+            string reg = CommFun.saveIniValue("Address=http://a\r\n\r\nshowlog=0\n", "ShowLog", "1");
+            Assert.Equal("Address=http://a\r\nShowLog=1\r\n", reg);
+            reg = CommFun.saveIniValue(reg, "WifiDevID", "");
+            Assert.Equal("1", CommFun.readIniValue(reg, "showlog"));
+            Assert.Equal("", CommFun.readIniValue(reg, "WifiDevID"));
+            Assert.Null(CommFun.readIniValue(reg, "HideIF"));
+        }
+
+        [Fact]
+        public void GetRegEditReadsTheSettingsFileInTheWorkingFolder()
+        {
+            string old = Environment.CurrentDirectory;
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Environment.CurrentDirectory = dir;
+                Assert.Equal("", CommFun.getRegEdit("Address"));
+                File.WriteAllText("ypjxt1.txt", "Address=http://127.0.0.1:8068\r\nHideIF=1\r\n");
+                Assert.Equal("http://127.0.0.1:8068", CommFun.getRegEdit("Address"));
+                Assert.Equal("", CommFun.getRegEdit("ShowLog"));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = old;
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void DirectionListIsReadFromSkinJson()
+        {
+            string skin = "{\"direction\":\"1\",\"direction_mul\":[{\"txt\":\"一号窗\",\"id\":1},{\"txt\":\"二号窗\",\"id\":2}],\"temp\":0}";
+            Assert.Equal("1", CommFun.getJsonRow(skin, "direction"));
+            Assert.Equal(new[] { "一号窗", "二号窗" }, CommFun.getJsonArr(skin, "direction_mul", "txt"));
+            Assert.Null(CommFun.getJsonArr(skin, "other_mul", "txt"));
+            Assert.Equal("", CommFun.getJsonRow(null, "direction"));
+        }
+    }
+}
