@@ -332,6 +332,13 @@ namespace ClinetEV
                 showInitMessage("启动网络连接");
             }
 
+            if (!ModelShield.Serial)
+            {
+                TFT43 serialEv = new TFT43(this);
+                App.Current.Properties["SerialEv"] = serialEv;
+                App.Current.Properties["DeviceID"] = serialEv.GetDeviceIDStr();
+            }
+
             try
             {
                 App.Current.Properties["EVCon"] = 0;
@@ -408,7 +415,7 @@ namespace ClinetEV
                 var tip = getRegEdit("LocalIP");
                 if (myid != "")
                 {
-                    IPAddress ip = IPAddress.Parse(tip);
+                    ReceivedServer();
                     Console.WriteLine("启动时的UDP广播");
                     Send(myid);
                     SockLiveStamp = GetTimeStamp();

@@ -64,7 +64,7 @@ namespace ClinetEV
             {
                 string p = IPAddr[1];
                 IPAddress ss;
-                if (IPAddress.TryParse(p, out ss))
+                if (IPAddress.TryParse(p.Split(':')[0], out ss))
                 {
                     EquNameInput.IsEnabled = true;
                 }
@@ -452,6 +452,7 @@ namespace ClinetEV
                 else
                 {
                     MessageBox.Show("您输入的不是合法的IP地址或域名，请重新输入");
+                    return;
                 }
             }
             string CurIP1 = CommFun.getRegEdit("Address");

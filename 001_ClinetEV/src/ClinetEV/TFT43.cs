@@ -1030,13 +1030,13 @@ namespace ClinetEV
             if (DeviceType == "TFT43_BMP")
             {
                 getDeviceID();
-                mwin.TFTInfo("LOGOUT");
+                mwin.threadTFTInfo("LOGOUT");
             }
 
             if (DeviceType == "NORMAL")
             {
                 getDeviceID();
-                mwin.TFTInfo("LOGOUT");
+                mwin.threadTFTInfo("LOGOUT");
             }
 
             if (regAuto())

@@ -55,6 +55,11 @@ namespace ClinetEV
                         }
                         
                     }
+                    else
+                    {
+                        // 0 bytes: the relay server closed the link, reported as below.
+                        throw new SocketException((int)SocketError.ConnectionReset);
+                    }
                 }
 
                 catch (Exception ex)

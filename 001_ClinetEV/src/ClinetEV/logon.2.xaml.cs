@@ -170,32 +170,30 @@ namespace ClinetEV
                     {
                         string user1 = i.Replace(" ", "");
                         user1 = user1.Replace("\r", "");
-                        if (user1.Contains("name"))
-                        {
-                            mannum = user1.Split('=')[1];
-                            break;
-                        }
-                        if (user1.Contains("num"))
-                        {
-                            mannum = user1.Split('=')[1].Trim();
-                            break;
-                        }
                         if (user1.Contains("orgname"))
                         {
                             orgname = user1.Split('=')[1].Trim();
-                            break;
+                        }
+                        else if (user1.Contains("name"))
+                        {
+                            manname = user1.Split('=')[1];
+                        }
+                        else if (user1.Contains("num"))
+                        {
+                            mannum = user1.Split('=')[1].Trim();
                         }
                         
                     }
 
-                    if (manname == m)
+                    if (mannum == m)
                     {
-                        mp = "OKLOG#" + System.Web.HttpUtility.UrlEncode(mannum) + "#" + manname + "#" + System.Web.HttpUtility.UrlEncode(orgname);
+                        mp = "OKLOG#" + System.Web.HttpUtility.UrlEncode(manname) + "#" + mannum + "#" + System.Web.HttpUtility.UrlEncode(orgname);
                     }
                     else
                     {
                         mp = "ERRWKER";
                     }
+                    mwin.NetDataAnaly(mp);
                 }
             }
             else if ((int)System.Windows.Application.Current.Properties["EVCon"] == 1)// 有线模式

@@ -110,7 +110,6 @@ namespace ClinetEV
                 }
                 else
                 {
-                    File.Create(filename).Close();
                     if (pwd.Password == "123456")
                     { }
                     else
