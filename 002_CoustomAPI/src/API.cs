@@ -93,6 +93,10 @@ namespace CoustomAPI
             }
             content = content.Substring(b1 + 1, content.Length - 1 - b1);
             int b2 = content.IndexOf('}');
+            if (b2 == -1)
+            {
+                return "";
+            }
             // Only the text up to the first '}' is searched, so keys inside nested objects are not
             // reached.
             content = content.Substring(0, b2);

@@ -62,5 +62,26 @@ namespace ClinetEV.Tests
             Assert.Contains("\"code\":2", HttpAJAX.RequestByGet(url));
             Assert.Contains("\"code\":2", HttpAJAX.Request("a=1", url, "POST"));
         }
+
+        [Fact]
+        public void FailedDownloadLeavesTheFileFree()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            string tmp = System.Environment.GetEnvironmentVariable("TMP");
+            System.Environment.SetEnvironmentVariable("TMP", dir);
+            try
+            {
+                Assert.False(HttpAJAX.HttpDownload("http://127.0.0.1:" + freePort() + "/skin.txt", "cevskin.txt"));
+                using (new FileStream(dir + "\\cevskin.txt", FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                }
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("TMP", tmp);
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -53,6 +53,7 @@ namespace ClinetEV
             BitmapSource source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             //释放位图句柄
             NativeMethods.deleteObject(hBitmap);
+            bitmap.Dispose();
             return source;
         }
 
@@ -82,6 +83,7 @@ namespace ClinetEV
                         // false for a folder, and that sends it into the recursive call.
                         if (File.Exists(f))
                         {
+                            File.SetAttributes(f, FileAttributes.Normal);
                             File.Delete(f);
                             Console.WriteLine(f);
                         }
@@ -140,6 +142,7 @@ namespace ClinetEV
             image.Dispose();  //释放图片
 
             bitmap.Save(imgout, System.Drawing.Imaging.ImageFormat.Bmp); //保存到缩放后地址
+            bitmap.Dispose();
         } 
 
         /// <summary>
@@ -175,6 +178,8 @@ namespace ClinetEV
             // The picture is read from the copy because Image.FromFile locks the file it reads.
             // Reading the copy leaves src free to be overwritten.
             System.IO.File.Copy(src, temp);
+            //创建imag对象，读不出的图片在删除原图之前就抛出
+            System.Drawing.Image img = System.Drawing.Image.FromFile(temp);
 
             try
             {
@@ -182,8 +187,6 @@ namespace ClinetEV
                 System.IO.File.Delete(src);
             }
             catch { }
-            //创建imag对象 
-            System.Drawing.Image img = System.Drawing.Image.FromFile(temp);
             //新建Bitmap 
             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(img, w, h);
             //保存图片文件 
@@ -220,6 +223,7 @@ namespace ClinetEV
                         {
                             string fPnpInstanceID = rk.GetValue("PnpInstanceID", "").ToString();
                             int fMediaSubType = Convert.ToInt32(rk.GetValue("MediaSubType", 0));
+                            rk.Close();
                             // A PnpInstanceID starting with "PCI" picks adapters on the PCI bus.
                             // The first match in enumeration order wins. The MAC comes back as
                             // bare hex digits without separators. The result is "" when nothing
@@ -446,7 +450,7 @@ namespace ClinetEV
             // Returns 32 lowercase hex digits, or "" on any error, including a missing file.
             try
             {
-                FileStream file = new FileStream(fileName, System.IO.FileMode.Open);
+                FileStream file = new FileStream(fileName, System.IO.FileMode.Open, FileAccess.Read);
                 System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
                 byte[] retVal = md5.ComputeHash(file);
                 file.Close();
@@ -803,8 +807,8 @@ namespace ClinetEV
         /// <param name="command">命令行</param>
         public static void ExecuteFast(string command)
         {
-            // Starts cmd /C and returns at once, without waiting for the process or reading its
-            // output.
+            // Starts cmd /C and returns at once, without waiting for the process; its output is
+            // not redirected, since nothing reads it.
             string result = "";
             if ((null != command) && !command.Equals(""))
             {
@@ -815,7 +819,7 @@ namespace ClinetEV
                 startInfo.Arguments = "/C " + command;
                 startInfo.UseShellExecute = false;
                 startInfo.RedirectStandardInput = false;
-                startInfo.RedirectStandardOutput = true;
+                startInfo.RedirectStandardOutput = false;
                 startInfo.CreateNoWindow = true;
                 process.StartInfo = startInfo;
                 try
@@ -830,6 +834,7 @@ namespace ClinetEV
                 }
                 finally
                 {
+                    process.Close();
                 }
 
             }
@@ -845,9 +850,9 @@ namespace ClinetEV
         public static string Execute(string command, int seconds)
         {
             // Despite its name, seconds is passed to WaitForExit as milliseconds, and 0 waits
-            // without limit. ReadToEnd still waits for the child to close its output, so the
-            // timeout does not bound the total time. Standard error is not captured. Returns ""
-            // for a null or empty command.
+            // without limit. The output is read to its end before the wait, so a child that fills
+            // the pipe is not left blocked; the timeout does not bound the total time. Standard
+            // error is not captured. Returns "" for a null or empty command.
             string result = "";
             if ((null != command) && !command.Equals(""))
             {
@@ -865,6 +870,7 @@ namespace ClinetEV
                 {
                     if (process.Start())//开始进程    
                     {
+                        result = process.StandardOutput.ReadToEnd();//读取进程的输出，读完再等待，免得管道写满后双方互等
                         if (seconds == 0)
                         {
                             process.WaitForExit();//这里无限等待进程结束
@@ -873,7 +879,6 @@ namespace ClinetEV
                         {
                             process.WaitForExit(seconds); //等待进程结束，等待时间为指定的毫秒  
                         }
-                        result = process.StandardOutput.ReadToEnd();//读取进程的输出 
                     }
                 }
                 catch (Exception e)
@@ -910,6 +915,7 @@ namespace ClinetEV
                 {
                     if (process.Start())//开始进程    
                     {
+                        result = process.StandardOutput.ReadToEnd();//读取进程的输出，读完再等待，免得管道写满后双方互等
                         if (seconds == 0)
                         {
                             process.WaitForExit();//这里无限等待进程结束
@@ -918,7 +924,6 @@ namespace ClinetEV
                         {
                             process.WaitForExit(seconds); //等待进程结束，等待时间为指定的毫秒  
                         }
-                        result = process.StandardOutput.ReadToEnd();//读取进程的输出 
                     }
                 }
                 catch (Exception e)

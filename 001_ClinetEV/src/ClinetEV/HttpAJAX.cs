@@ -98,6 +98,7 @@ namespace ClinetEV
                 return "{\"code\":2,\"msg\":\"网络响应异常，请检查网址\"}";
             }
             requestStream.Write(data, 0, data.Length);
+            requestStream.Close();
             HttpWebResponse rep = null;
             try
             {
@@ -161,6 +162,7 @@ namespace ClinetEV
                 return "{\"code\":2,\"msg\":\"网络响应异常，请检查网址\"}";
             }
             requestStream.Write(data, 0, data.Length);
+            requestStream.Close();
             HttpWebResponse rep = null;
             try
             {
@@ -220,6 +222,7 @@ namespace ClinetEV
                 return "{\"code\":2,\"msg\":\"网络响应异常，请检查网址\"}";
             }
             requestStream.Write(data, 0, data.Length);
+            requestStream.Close();
             HttpWebResponse rep = null;
             try
             {
@@ -281,6 +284,7 @@ namespace ClinetEV
                 return "{\"code\":2,\"msg\":\"网络响应异常，请检查网址\"}";
             }
             requestStream.Write(data, 0, data.Length);
+            requestStream.Close();
             HttpWebResponse rep = null;
             try
             {
@@ -332,6 +336,8 @@ namespace ClinetEV
 
         public static bool HttpDownload(string url,string name)
         {
+            FileStream objFileStream = null;
+            HttpWebResponse response = null;
             try
             {
                 // 设置参数
@@ -346,11 +352,11 @@ namespace ClinetEV
                 {
                     System.IO.File.Delete(path);
                 }
-                FileStream objFileStream = new FileStream(path, FileMode.Append,
+                objFileStream = new FileStream(path, FileMode.Append,
                     FileAccess.Write, FileShare.ReadWrite);
                 //发送请求并获取相应回应数据
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+                response = request.GetResponse() as HttpWebResponse;
                 Stream stream = response.GetResponseStream();
                 // Copies in 100 KB chunks (102400 = 100 × 1024); size ends up as the total number
                 // of bytes written.
@@ -366,6 +372,7 @@ namespace ClinetEV
                 }
                 objFileStream.Close();
                 stream.Close();
+                response.Close();
 
 
 
@@ -376,7 +383,9 @@ namespace ClinetEV
             {
 
                 // Any failure, whether file creation, the request, or the copy, is reported only
-                // as false.
+                // as false, after the file and the response are closed.
+                if (objFileStream != null) objFileStream.Close();
+                if (response != null) response.Close();
                 return false;
             }
         }

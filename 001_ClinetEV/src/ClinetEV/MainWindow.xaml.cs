@@ -177,7 +177,7 @@ namespace ClinetEV
                     try
                     {
                         tmp = (onerow.Split('='))[1];
-                        tmp = tmp.Replace("\n", "");
+                        tmp = tmp.Replace("\n", "").Replace("\r", "");
                     }
                     catch
                     {
@@ -379,7 +379,7 @@ namespace ClinetEV
                             }
                             else
                             {
-                                mhost = mhost.ToLower().Replace("http://", "");
+                                mhost = mhost.ToLower().Replace("http://", "").Replace("https://", "");
                             }
                             mhost = mhost.Split(':')[0];
                         }
@@ -1102,7 +1102,7 @@ namespace ClinetEV
                         string sreeightprootr = CommFun.Execute("ADB pull " + quoteCmdArg(path) + " " + quoteCmdArg(ffname), (int)3500);
                         if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
                         {
-                            this.ApiIF.WriteRespone("{\"rst\":\"OK\",\"code\":1,\"file\":\"" + ffname + "\",\"text\":\"获取文件成功。\"}");
+                            this.ApiIF.WriteRespone("{\"rst\":\"OK\",\"code\":1,\"file\":\"" + ffname.Replace("\\", "\\\\") + "\",\"text\":\"获取文件成功。\"}");
                         }
                         else
                         {
@@ -1118,7 +1118,7 @@ namespace ClinetEV
                         string sreeightprootr = CommFun.Execute("ADB pull " + quoteCmdArg(path) + " " + quoteCmdArg(ffname), (int)3500);
                         if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
                         {
-                            this.ApiIF.WriteRespone("{\"rst\":\"OK\",\"code\":1,\"file\":\"" + ffname + "\",\"text\":\"获取文件成功。\"}");
+                            this.ApiIF.WriteRespone("{\"rst\":\"OK\",\"code\":1,\"file\":\"" + ffname.Replace("\\", "\\\\") + "\",\"text\":\"获取文件成功。\"}");
                         }
                         else
                         {
@@ -1210,7 +1210,7 @@ namespace ClinetEV
                             string org = sp[3] == "undefinded" ? "" : Uincode2HZ(sp[3]);
                             this.ppwin = org;
                             this.ppname = name;
-                            this.logonstr = name + "," + org;
+                            this.logonstr = sp[2] + "," + name;
                             this.MyStatu = 1;
                             if (HideIF != "1")
                             {
@@ -1226,7 +1226,7 @@ namespace ClinetEV
                             this.ShowIdelInterface();
                             string name = Uincode2HZ(sp[1]);
                             string org = sp[3] == "undefinded" ? "" : Uincode2HZ(sp[3]);
-                            this.logonstr = name + "," + org;
+                            this.logonstr = sp[2] + "," + name;
                             this.MyStatu = 1;
                             if (HideIF != "1")
                             {
@@ -1708,6 +1708,7 @@ namespace ClinetEV
                             }
                         }
                         Console.WriteLine("PAD链接中断");
+                        ServerSock.Close();
                         NetMessage n2 = new NetMessage();
                         n2.type = "CLS";
                         n2.msg = "连接已经中断";
@@ -2525,7 +2526,6 @@ namespace ClinetEV
                 }
                 else
                 {
-                    if ((int)App.Current.Properties["EVCon"] == 1)
                         if ((int)App.Current.Properties["EVCon"] == 1)
                         {
                             System.Net.Sockets.Socket KeySock = (System.Net.Sockets.Socket)App.Current.Properties["KeySock"];
@@ -2829,7 +2829,7 @@ namespace ClinetEV
             TFT43 ser = (TFT43)App.Current.Properties["SerialEv"];
             if (ser != null && ser.isOnline())
             {
-                ser.onBtnPress("pause");
+                this.ApiIF.WriteRespone("{\"rst\":\"err\",\"code\":6,\"text\":\"当前设备不支持此功能。\"}");
                 return;
             }
             else
@@ -2891,7 +2891,7 @@ namespace ClinetEV
             TFT43 ser = (TFT43)App.Current.Properties["SerialEv"];
             if (ser != null && ser.isOnline())
             {
-                ser.onBtnPress("pause");
+                this.ApiIF.WriteRespone("{\"rst\":\"err\",\"code\":6,\"text\":\"当前设备不支持此功能。\"}");
                 return;
             }
             else
@@ -2952,7 +2952,7 @@ namespace ClinetEV
             TFT43 ser = (TFT43)App.Current.Properties["SerialEv"];
             if (ser != null && ser.isOnline())
             {
-                ser.onBtnPress("pause");
+                this.ApiIF.WriteRespone("{\"rst\":\"err\",\"code\":6,\"text\":\"当前设备不支持此功能。\"}");
                 return;
             }
             else
@@ -3013,7 +3013,7 @@ namespace ClinetEV
             TFT43 ser = (TFT43)App.Current.Properties["SerialEv"];
             if (ser != null && ser.isOnline())
             {
-                ser.onBtnPress("pause");
+                this.ApiIF.WriteRespone("{\"rst\":\"err\",\"code\":6,\"text\":\"当前设备不支持此功能。\"}");
                 return;
             }
             else
@@ -3074,7 +3074,7 @@ namespace ClinetEV
             TFT43 ser = (TFT43)App.Current.Properties["SerialEv"];
             if (ser != null && ser.isOnline())
             {
-                ser.onBtnPress("pause");
+                this.ApiIF.WriteRespone("{\"rst\":\"err\",\"code\":6,\"text\":\"当前设备不支持此功能。\"}");
                 return;
             }
             else
@@ -3136,7 +3136,7 @@ namespace ClinetEV
             TFT43 ser = (TFT43)App.Current.Properties["SerialEv"];
             if (ser != null && ser.isOnline())
             {
-                ser.onBtnPress("pause");
+                this.ApiIF.WriteRespone("{\"rst\":\"err\",\"code\":6,\"text\":\"当前设备不支持此功能。\"}");
                 return;
             }
             else
@@ -3883,7 +3883,7 @@ namespace ClinetEV
                                 string org = sp[3] == "undefinded" ? "" : this.Uincode2HZ(sp[3]);
                                 this.ppwin = org;
                                 this.ppname = name;
-                                this.logonstr = name + "," + org;
+                                this.logonstr = sp[2] + "," + name;
                                 this.MyStatu = 1;
                                 if (HideIF != "1")
                                 {
@@ -3899,7 +3899,7 @@ namespace ClinetEV
                                 this.ShowIdelInterface();
                                 string name = Uincode2HZ(sp[1]);
                                 string org = sp[3] == "undefinded" ? "" : Uincode2HZ(sp[3]);
-                                this.logonstr = name + "," + org;
+                                this.logonstr = sp[2] + "," + name;
                                 this.MyStatu = 1;
                                 if (HideIF != "1")
                                 {
@@ -4052,7 +4052,7 @@ namespace ClinetEV
                                         {
                                             this.Dev_MGN = sp[2];
                                             string[] dmgn1 = this.Dev_MGN.Split(',');
-                                            string gateaddress = CommFun.getRegEdit("Address");
+                                            string gateaddress = CommFun.getRegEdit("WifiDevID");
                                             if (gateaddress == "")
                                             {
                                                 CloudSocket.Connect(dmgn1[1], dmgn1[2], dmgn1[0], dmgn1[3]);

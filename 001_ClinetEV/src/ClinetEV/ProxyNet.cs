@@ -332,7 +332,7 @@ namespace ClinetEV
                         if (Address.ToLower().Contains("cylaria.cn"))
                             Address = "203.0.113.10";
                         else
-                            Address = Address.ToLower().Replace("http://", "");
+                            Address = Address.ToLower().Replace("http://", "").Replace("https://", "");
 
 
                         this.Gate_IP = Address.Split(':')[0];
@@ -423,12 +423,12 @@ namespace ClinetEV
         /// </summary>
         bool Gate_Connect(string IP,string port, string logstr )
         {
+            List<Socket> loTcpConns = new List<Socket>();
+            bool linked = false;
             try
             {
                 #region "IP绑定"
                
-                List<Socket> loTcpConns = new List<Socket>();
-                
                 CommFun.consoleFile("准备连接中转服务器:" + IP + " " + port + " " + logstr);
 
                 
@@ -449,7 +449,7 @@ namespace ClinetEV
                     }
                     catch
                     { 
-                    
+                        cs.Close();
                     }
                 }
                 
@@ -481,6 +481,7 @@ namespace ClinetEV
                 // A ping with a 720 ms timeout gates every attempt. A host that does not answer
                 // ICMP is never connected to, even if its TCP port is open.
                 System.Net.NetworkInformation.PingReply PRet = pingTest.Send(IP, 720);
+                pingTest.Dispose();
                 Console.WriteLine("启动PING：" + IP.ToString() + " ");
 
                 if (PRet.Status == System.Net.NetworkInformation.IPStatus.Success)
@@ -516,7 +517,11 @@ namespace ClinetEV
                             }
                             else
                             {
+                                // A connect that completed with an error throws here and is closed below.
+                                localTcpconn.EndConnect(result);
                                 Console.WriteLine("连接成功");
+                                linked = true;
+                                LastLiveStamp = CommFun.getNowTimeStamp();
 
                                 NetMessage stnew = new NetMessage();
                                 stnew.type = "CON";
@@ -554,12 +559,14 @@ namespace ClinetEV
                         {
                             Console.WriteLine("尝试连接出错了");
                             CommFun.consoleFile("发送异常416：" + ex2.Message);
+                            localTcpconn.Close();
                         }
                     }
                 }
                 else
                 {
                     Console.WriteLine("PING不通" + IP.ToString());
+                    foreach (Socket cs in loTcpConns) cs.Close();
                 }
 
                 #endregion
@@ -568,9 +575,10 @@ namespace ClinetEV
             catch (Exception e)
             {
                  Console.WriteLine("未捕捉到的异常："+e.Message);
+                 foreach (Socket cs in loTcpConns) cs.Close();
             }
 
-            return false;
+            return linked;
              
         }
         #endregion
@@ -813,7 +821,7 @@ namespace ClinetEV
                 }
                 catch (Exception e)
                 {
-
+                    Application.Current.Properties["ScreenPause"] = false;
                     Console.WriteLine("Cloud发送错误:" + e.Message);
                 }
             }

@@ -159,9 +159,10 @@ namespace ClinetEV
 
          public void SendIP(string content,IPAddress IP)
         {
+            Socket s = null;
             try
             {
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 IPEndPoint p = new IPEndPoint(IP, 0);
                 s.Bind(p);
 
@@ -173,7 +174,7 @@ namespace ClinetEV
             }
             catch
             { 
-
+                if (s != null) s.Close();
             }
         }
 
@@ -198,6 +199,14 @@ namespace ClinetEV
                 MessageBoxResult mr = MessageBox.Show("已连接了评价器，是否断开当前连接，然后使用新的连接？", "用户确认", MessageBoxButton.YesNo);
                 if (mr == MessageBoxResult.No) return;
                 DependencyObject p = this.Parent;
+                //断开当前连接，计时器等到新设备连上才算成功
+                try
+                {
+                    ((Socket)Application.Current.Properties["KeySock"]).Close();
+                }
+                catch
+                {
+                }
             
             }
 
@@ -359,7 +368,7 @@ namespace ClinetEV
             {
 
                 Microsoft.Win32.RegistryKey key2
-                    = local.OpenSubKey("SOFTWARE\\CYLARIA1\\CEVClient");
+                    = local.OpenSubKey("SOFTWARE\\CYLARIA1\\CEVClient", true);
                 key2.DeleteValue(Key);
 
             }

@@ -495,7 +495,7 @@ namespace ClinetEV
             // is lowercased, path included. Text that already starts with "http" keeps its own
             // scheme.
             string strbase1 = str.Replace("：", ":");
-            if (strbase1.Substring(0, 4).ToLower() == "http")
+            if (strbase1.ToLower().StartsWith("http"))
               return strbase1.ToLower();
             else  
               return ("http://" + strbase1).ToLower();
@@ -612,6 +612,7 @@ namespace ClinetEV
                         // a domain fails to resolve, Ping.Send throws and the outer catch shows
                         // the generic error.
                         PingReply reply = pingsend.Send(ipstr, 720);
+                        pingsend.Dispose();
                         if (reply.Status == IPStatus.Success)
                         {
                             // A device name is required only for type I. Types O and A may send an
@@ -663,6 +664,7 @@ namespace ClinetEV
                             {
                                 Ping pingsend = new Ping();
                                 PingReply reply = pingsend.Send(ipstr, 720);
+                                pingsend.Dispose();
                                 if (reply.Status == IPStatus.Success)
                                 {
                                     string SRVIPCMD = "CFG#" + tp + "#" + EquNameInput.Text;

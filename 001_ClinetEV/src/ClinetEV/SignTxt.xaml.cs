@@ -134,6 +134,8 @@ namespace ClinetEV
                             string newphoto;
                             if (writestr.Trim() == "")
                             {
+                                str = str.Replace("%", "");//强制不能写入%
+                                str = str.Replace("[", "");//强制不能写入[
                                 newphoto = "[" + str;
                             }
                             else
@@ -184,7 +186,7 @@ namespace ClinetEV
             
             String httpAdd2 = CommFun.getRegEdit("Address");
 
-            string url = "/xb/Android//SetPhoto.php?MechNum="+mech+"&SER="+ser+"&FileName=" + value;
+            string url = "/xb/Android//SetPhoto.php?MechNum="+mech+"&SER="+ser+"&FileName=" + System.Web.HttpUtility.UrlEncode(value);
             String strUrl = httpAdd2 + url;
             string rtnstr = HttpAJAX.Request(string.Empty, strUrl, "POST");
             if (rtnstr == "OK")

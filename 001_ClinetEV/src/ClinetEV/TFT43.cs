@@ -185,7 +185,8 @@ namespace ClinetEV
         {
             if (name != "")
             {
-                string mdwk = mwin.TFTInfo("AJAX#GET#xb/Android/joinLocalNet.php?sn=" + deviceId + "&name=" + name + "&pass=");
+                //TFTInfo 先把路径解码一次，名称要编码两次才在查询串里保持编码
+                string mdwk = mwin.TFTInfo("AJAX#GET#xb/Android/joinLocalNet.php?sn=" + deviceId + "&name=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(name)) + "&pass=");
                 mdwk = mdwk.Replace("\"", "");
                 if (mdwk.Contains("OK"))
                 {
@@ -856,7 +857,10 @@ namespace ClinetEV
                     mwin.localSaveUser(num, backdat);
                 }
 
-                onLogonTft(backdat);
+                if (onLogonTft(backdat) == "false")
+                {
+                    return "目前无法接通服务器，无法登录。";
+                }
 
                 return "";
             }
@@ -1042,8 +1046,12 @@ namespace ClinetEV
             if (regAuto())
             {
                 CommFun.ExecuteFast("reboot.vbs");
-                mwin.CloseClientSocket();
-                System.Windows.Application.Current.Shutdown();
+                //定时器线程调用时，关闭与退出交给窗口线程
+                mwin.Dispatcher.Invoke(new Action(() =>
+                {
+                    mwin.CloseClientSocket();
+                    System.Windows.Application.Current.Shutdown();
+                }));
             }
         }
 
@@ -1223,6 +1231,8 @@ namespace ClinetEV
                 System.Drawing.Bitmap b1 = new System.Drawing.Bitmap(picName);
                 System.Drawing.Bitmap bs = new System.Drawing.Bitmap((System.Drawing.Image)b1, 480, 272);
                 bs.Save(path + saveName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                bs.Dispose();
+                b1.Dispose();
             }
 
             return "true";
@@ -1806,9 +1816,13 @@ namespace ClinetEV
                     System.Windows.Media.ImageBrush imgBru = new System.Windows.Media.ImageBrush();
                     System.Windows.Media.ImageSource source = CommFun.createQRCode(MT.qrcontent, MT.qrpos[2], MT.qrpos[3]);
                     var bitmap1 = GetBitmap(source as System.Windows.Media.Imaging.BitmapSource);
-                    System.Drawing.Image img1 = System.Drawing.Image.FromHbitmap(bitmap1.GetHbitmap());
+                    IntPtr hQr = bitmap1.GetHbitmap();
+                    System.Drawing.Image img1 = System.Drawing.Image.FromHbitmap(hQr);
          
                     g2.DrawImage(img1, new Rectangle(MT.qrpos[0], MT.qrpos[1], MT.qrpos[2], MT.qrpos[3]));
+                    NativeMethods.deleteObject(hQr);
+                    img1.Dispose();
+                    bitmap1.Dispose();
                     
                  }
 

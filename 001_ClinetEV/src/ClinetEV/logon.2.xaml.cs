@@ -140,6 +140,11 @@ namespace ClinetEV
             {
                 if (SV.isOnline())
                 {
+                    if (!logonCheckPW(m, this.PassInput.Password))
+                    {
+                        MessageBox.Show("工号或密码错误，请核对。");
+                        return;
+                    }
                     string ret = SV.onLogon(m);
                     if (ret != "")
                     {
@@ -148,7 +153,7 @@ namespace ClinetEV
                     }
                     else
                     {
-                        saveAutoLogCheck(m, "");
+                        saveAutoLogCheck(m, this.PassInput.Password);
 
                         return;
                     }
@@ -398,7 +403,7 @@ namespace ClinetEV
             if (MangerLogon == 0)
             {
                 setLognType(0);
-                MangerLogon = 0;
+                MangerLogon = 2;//2：图形界面已显示，再次激活时不再自动登录
             }
             
         }

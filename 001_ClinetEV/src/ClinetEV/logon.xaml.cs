@@ -91,7 +91,7 @@ namespace ClinetEV
                         serverIP = "http://" + serverIP;
                     }
                     //发送数据
-                    string webstr = serverIP + "/xb/php/GetEqulist.php?M=" + mm + "&P=" + Md5Hash(passwd).ToUpper();
+                    string webstr = serverIP + "/xb/php/GetEqulist.php?M=" + System.Web.HttpUtility.UrlEncode(mm) + "&P=" + Md5Hash(passwd).ToUpper();
 
                     string result = HttpAJAX.Request("", webstr, "POST");
 
@@ -102,6 +102,11 @@ namespace ClinetEV
                         shebei_list = JsonConvert.DeserializeObject<sequlist>(result);
                     }
                     catch
+                    {
+                        MessageBox.Show("管理员工号查询异常，请检查");
+                        return;
+                    }
+                    if (shebei_list == null)
                     {
                         MessageBox.Show("管理员工号查询异常，请检查");
                         return;
@@ -135,8 +140,9 @@ namespace ClinetEV
                     }
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message);
                 }
             }
 
@@ -176,12 +182,12 @@ namespace ClinetEV
         /// <returns></returns>
         public static bool CheckIsUrlFormat(string strValue)
         {
-            return CheckIsFormat(@"(http://)?([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?", strValue);
+            return CheckIsFormat(@"^(http://)?([\w-]+\.)+[\w-]+(:\d+)?(/[\w- ./?%&=]*)?$", strValue);
         }
 
         public static bool CheckIsUrlFormatHttps(string strValue)
         {
-            return CheckIsFormat(@"(https://)?([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?", strValue);
+            return CheckIsFormat(@"^(https://)?([\w-]+\.)+[\w-]+(:\d+)?(/[\w- ./?%&=]*)?$", strValue);
         }
 
         //验证是否匹配正则表达式

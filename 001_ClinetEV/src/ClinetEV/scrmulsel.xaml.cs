@@ -70,7 +70,14 @@ namespace ClinetEV
             {
                 string SumID = "MULEV#" + myID;
                 byte[] msgTosend = Encoding.ASCII.GetBytes(SumID);
-                s.Send(msgTosend);
+                try
+                {
+                    s.Send(msgTosend);
+                }
+                catch
+                {
+                    MessageBox.Show("连接已中断，请检查后重试");
+                }
 
 
             }
