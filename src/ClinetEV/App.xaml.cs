@@ -91,15 +91,15 @@ namespace ClinetEV
         {
             if (EVCon == 0)
                 if (KeySock != null)
-                    if ((sw != null))
-                        if ((SerialEv != null))
+                    if (sw != null)
+                        if (SerialEv != null)
                             if (ApiIF != null)
                                 if (ShowRegMsg != 0)
                                 {
 
                                     Console.WriteLine(Eqlist.count.ToString() + IpInput);
                                     Console.WriteLine(MulName);
-                                    Console.WriteLine((object)ScreenPause);
+                                    Console.WriteLine(ScreenPause);
                                     Console.WriteLine(DeviceID);
                                 }
         }

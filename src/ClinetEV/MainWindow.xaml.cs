@@ -520,12 +520,12 @@ namespace ClinetEV
             {
                 Console.WriteLine("ADB中断");
                 this.showInitMessage("检测USB连接");
-                CommFun.Execute("adb reverse --remove-all", (int)16000);
-                CommFun.Execute("adb kill-server", (int)16000);
-                string sreeightprootr = CommFun.Execute("ADB devices", (int)16000);
+                CommFun.Execute("adb reverse --remove-all", 16000);
+                CommFun.Execute("adb kill-server", 16000);
+                string adbret = CommFun.Execute("ADB devices", 16000);
 
-                int index = sreeightprootr.IndexOf("attached") + "attached".Length;
-                string newIP = sreeightprootr.Substring(index);
+                int index = adbret.IndexOf("attached") + "attached".Length;
+                string newIP = adbret.Substring(index);
                 string[] rows = newIP.Split('\n');
                 List<string> res = new List<string>();
                 foreach (var row in rows)
@@ -558,32 +558,32 @@ namespace ClinetEV
                     this.showInitMessage("发现USB设备：" + sstr);
                     Console.WriteLine("初始化USB设备：" + sstr);
                     Console.WriteLine("发现目标设备，进一步初始化");
-                    sreeightprootr = CommFun.Execute("ADB -s " + sstr.Trim() + " reverse tcp:8282 tcp:8287", (int)3500);
-                    Console.WriteLine("反向连接返回值：" + sreeightprootr);
-                    if (sreeightprootr == "")
+                    adbret = CommFun.Execute("ADB -s " + sstr.Trim() + " reverse tcp:8282 tcp:8287", 3500);
+                    Console.WriteLine("反向连接返回值：" + adbret);
+                    if (adbret == "")
                     {
                         chs += 1;
                         this.showInitMessage("USB通讯初始化成功");
                     }
                     else
                     {
-                        this.showInitMessage("USB通讯初始化错误：" + sreeightprootr);
+                        this.showInitMessage("USB通讯初始化错误：" + adbret);
                     }
                     if (!ModelShield.WebPrx)
                     {
                         this.showInitMessage("开启代理");
                         Console.WriteLine("设置代理地址");
-                        sreeightprootr = CommFun.Execute("adb shell settings put global http_proxy 127.0.0.1:1100", (int)3500);
-                        Console.WriteLine("设置链接" + sreeightprootr);
-                        sreeightprootr = CommFun.Execute("adb reverse tcp:1100 tcp:1100", (int)3500);
+                        adbret = CommFun.Execute("adb shell settings put global http_proxy 127.0.0.1:1100", 3500);
+                        Console.WriteLine("设置链接" + adbret);
+                        adbret = CommFun.Execute("adb reverse tcp:1100 tcp:1100", 3500);
                     }
                     else
                     {
                         this.showInitMessage("关闭代理");
                         Console.WriteLine("设置代理地址");
-                        sreeightprootr = CommFun.Execute("adb shell settings delete global http_proxy", (int)3500);
-                        sreeightprootr = CommFun.Execute("adb shell settings delete global global_http_proxy_host", (int)3500);
-                        sreeightprootr = CommFun.Execute("adb shell settings delete global global_http_proxy_port", (int)3500);
+                        adbret = CommFun.Execute("adb shell settings delete global http_proxy", 3500);
+                        adbret = CommFun.Execute("adb shell settings delete global global_http_proxy_host", 3500);
+                        adbret = CommFun.Execute("adb shell settings delete global global_http_proxy_port", 3500);
                     }
                 }
                 UsbDeviceS = ss;
@@ -923,8 +923,8 @@ namespace ClinetEV
                             if (HttpAJAX.HttpDownload(li, fname))
                             {
                                 string srvtmpfile = System.Environment.GetEnvironmentVariable("TMP") + "\\" + fname;
-                                string sreeightprootr = CommFun.Execute("ADB push " + quoteCmdArg(srvtmpfile) + " " + quoteCmdArg(padpath), (int)3500);
-                                if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+                                string adbret = CommFun.Execute("ADB push " + quoteCmdArg(srvtmpfile) + " " + quoteCmdArg(padpath), 3500);
+                                if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
                                 {
                                     string h = "BACK#" + skey + "#";
                                     return h;
@@ -944,8 +944,8 @@ namespace ClinetEV
                         string docextp = System.IO.Path.GetExtension(docpath);
                         fndoc = "docpush" + docextp;
                         PadSaveDir = PadSaveDir + "/" + fndoc;
-                        string sreeightprootr = CommFun.Execute("ADB push " + quoteCmdArg(docpath) + " " + quoteCmdArg(PadSaveDir), (int)3500);
-                        if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+                        string adbret = CommFun.Execute("ADB push " + quoteCmdArg(docpath) + " " + quoteCmdArg(PadSaveDir), 3500);
+                        if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
                         {
                             string h = "SHOWDOC#" + HttpUtility.UrlDecode(fndoc);
 
@@ -992,8 +992,8 @@ namespace ClinetEV
 
                         filename = CommFun.GetMD5HashFromFile(filepath) + imgextp;
                         fname = fname + "/" + filename;
-                        string sreeightprootr = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(fname), (int)3500);
-                        if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+                        string adbret = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(fname), 3500);
+                        if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
                         {
                             string h = "SHOWJPG#" + HttpUtility.UrlDecode(filename);
                             return h;
@@ -1037,8 +1037,8 @@ namespace ClinetEV
                         filename = CommFun.GetMD5HashFromFile(filepath) + imgextp;
                         fname = fname + "/" + filename;
 
-                        string sreeightprootr = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(fname), (int)3500);
-                        if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+                        string adbret = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(fname), 3500);
+                        if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
                         {
                             string h = "SHOWJPGT#" + HttpUtility.UrlDecode(filename) + "#" + sp[3];
                             if (sp.Length >= 5)
@@ -1085,8 +1085,8 @@ namespace ClinetEV
                         string imgextp = System.IO.Path.GetExtension(filepath);
                         filename = filename + imgextp;
                         fname = fname + "/" + filename;
-                        string sreeightprootr = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(fname), (int)3500);
-                        if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+                        string adbret = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(fname), 3500);
+                        if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
                         {
                             string nh = "LGBFILE#" + sp[1] + "#" + sp[2] + "#" + sp[3] + "#" + sp[4] + "#" + sp[5] + "#" + sp[6] + "#" + sp[7] + "#" + filename;
                             return nh;
@@ -1099,8 +1099,8 @@ namespace ClinetEV
                         string path = HttpUtility.UrlDecode(sp[1]);
 
                         string ffname = System.Environment.GetEnvironmentVariable("TMP") + "\\sign.png";
-                        string sreeightprootr = CommFun.Execute("ADB pull " + quoteCmdArg(path) + " " + quoteCmdArg(ffname), (int)3500);
-                        if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+                        string adbret = CommFun.Execute("ADB pull " + quoteCmdArg(path) + " " + quoteCmdArg(ffname), 3500);
+                        if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
                         {
                             this.ApiIF.WriteRespone("{\"rst\":\"OK\",\"code\":1,\"file\":\"" + ffname.Replace("\\", "\\\\") + "\",\"text\":\"获取文件成功。\"}");
                         }
@@ -1115,8 +1115,8 @@ namespace ClinetEV
                         string path = HttpUtility.UrlDecode(sp[1]);
 
                         string ffname = System.Environment.GetEnvironmentVariable("TMP") + "\\snp.png";
-                        string sreeightprootr = CommFun.Execute("ADB pull " + quoteCmdArg(path) + " " + quoteCmdArg(ffname), (int)3500);
-                        if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+                        string adbret = CommFun.Execute("ADB pull " + quoteCmdArg(path) + " " + quoteCmdArg(ffname), 3500);
+                        if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
                         {
                             this.ApiIF.WriteRespone("{\"rst\":\"OK\",\"code\":1,\"file\":\"" + ffname.Replace("\\", "\\\\") + "\",\"text\":\"获取文件成功。\"}");
                         }
@@ -1575,7 +1575,7 @@ namespace ClinetEV
         public void sendCandidPic(string url, string dir, string name, string padpath)
         {
             string tmppath = System.Environment.GetEnvironmentVariable("TMP") + "\\" + "candid.txt";
-            string sreeightprootr = CommFun.Execute("ADB pull " + quoteCmdArg(HttpUtility.UrlDecode(padpath)) + " " + quoteCmdArg(tmppath), (int)3500);
+            string adbret = CommFun.Execute("ADB pull " + quoteCmdArg(HttpUtility.UrlDecode(padpath)) + " " + quoteCmdArg(tmppath), 3500);
 
             string base64txt = CommFun.TextFileRead(tmppath);
             System.IO.File.Delete(tmppath);
@@ -2232,12 +2232,12 @@ namespace ClinetEV
             }
 
             CommFun.consoleFile("准备ADB操作");
-            string sreeightprootr = CommFun.ExecuteA("adb reverse --remove-all", (int)16000);
-            CommFun.consoleFile("关机退出：" + sreeightprootr);
-            sreeightprootr = CommFun.ExecuteA("adb kill-server", (int)16000);
-            CommFun.consoleFile("关机退出：" + sreeightprootr);
-            sreeightprootr = CommFun.ExecuteA("adb devices", (int)16000);
-            CommFun.consoleFile("关机退出：" + sreeightprootr);
+            string adbret = CommFun.ExecuteA("adb reverse --remove-all", 16000);
+            CommFun.consoleFile("关机退出：" + adbret);
+            adbret = CommFun.ExecuteA("adb kill-server", 16000);
+            CommFun.consoleFile("关机退出：" + adbret);
+            adbret = CommFun.ExecuteA("adb devices", 16000);
+            CommFun.consoleFile("关机退出：" + adbret);
         }
 
         private void EvBtnImg_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -2381,18 +2381,18 @@ namespace ClinetEV
             var str = CommFun.getRegEdit("LocalIP");
             if (str == "yes")
             {
-                string eightfourA = "";
+                string localurl = "";
                 string hostName = Dns.GetHostName();
                 IPHostEntry hostByName = Dns.GetHostByName(hostName);
                 foreach (IPAddress address in hostByName.AddressList)
                 {
                     string IPT = address.ToString();
-                    eightfourA = "http://" + IPT + ":8068";
+                    localurl = "http://" + IPT + ":8068";
                     break;
                 }
-                if (eightfourA != "")
+                if (localurl != "")
                 {
-                    CommFun.regEditSave(eightfourA, "Address");
+                    CommFun.regEditSave(localurl, "Address");
                 }
             }
         }
@@ -4660,8 +4660,8 @@ namespace ClinetEV
 
             if (path == "") return "";
             string tarpath = path + "/" + tmpname;
-            string sreeightprootr = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(tarpath), (int)3500);
-            if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+            string adbret = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(tarpath), 3500);
+            if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
             {
                 return tmpname;
             }
@@ -4676,8 +4676,8 @@ namespace ClinetEV
 
             if (path == "") return "";
             string tarpath = path + "/" + tarname;
-            string sreeightprootr = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(tarpath), (int)3500);
-            if (sreeightprootr.IndexOf("KB/s") >= 0 || sreeightprootr == "")
+            string adbret = CommFun.Execute("ADB push " + quoteCmdArg(filepath) + " " + quoteCmdArg(tarpath), 3500);
+            if (adbret.IndexOf("KB/s") >= 0 || adbret == "")
             {
                 return tarname;
             }
@@ -5117,14 +5117,14 @@ namespace ClinetEV
             {
                 string filedir = CommFun.TextFileRead("evsystem.ini");
                 string[] comrows = filedir.Split('\n');
-                string te4ortt = "5";
+                string keynum = "5";
                 foreach (var o in comrows)
                 {
-                    string o4p = o.Replace(" ", "");
-                    o4p = o4p.Replace("\r", "");
-                    if (o4p.Contains("keynum"))
+                    string line = o.Replace(" ", "");
+                    line = line.Replace("\r", "");
+                    if (line.Contains("keynum"))
                     {
-                        te4ortt = (o4p.Split('='))[1];
+                        keynum = (line.Split('='))[1];
                     }
                     else
                     {
@@ -5132,7 +5132,7 @@ namespace ClinetEV
                     }
                 }
 
-                sync_SkinFileSet("0", te4ortt, "1", ".\\skin\\temp.zip");
+                sync_SkinFileSet("0", keynum, "1", ".\\skin\\temp.zip");
                 string[] files = System.IO.Directory.GetFiles(".\\skin", "*.zip");
                 string sfer = "";
                 foreach (var f in files)
@@ -5181,9 +5181,9 @@ namespace ClinetEV
                 string content = Newtonsoft.Json.JsonConvert.SerializeObject(adlist);
                 CommFun.TextFileWrite(".\\skin\\abv.txt",content);
                 string advfile=".\\skin\\abv.txt";
-                string ms55d = CommFun.GetMD5HashFromFile(advfile);
-                ms55d = ms55d + ".txt";
-                System.IO.File.Copy(advfile, ".\\skin\\" + ms55d,true);
+                string md5name = CommFun.GetMD5HashFromFile(advfile);
+                md5name = md5name + ".txt";
+                System.IO.File.Copy(advfile, ".\\skin\\" + md5name,true);
             }
         }
 
@@ -5218,10 +5218,10 @@ namespace ClinetEV
                 matt = CommFun.getJsonRow(mtd, "direction");
                 if (matt == "1")
                 {
-                    string[] vvu;
-                    vvu = CommFun.getJsonArr(mtd, "direction_mul", "txt");
-                    Console.WriteLine("数组长度：" + vvu.Length);
-                    return vvu;
+                    string[] directions;
+                    directions = CommFun.getJsonArr(mtd, "direction_mul", "txt");
+                    Console.WriteLine("数组长度：" + directions.Length);
+                    return directions;
                 }
             }
             return null;

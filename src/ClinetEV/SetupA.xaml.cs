@@ -251,13 +251,13 @@ namespace ClinetEV
         }
         private void imgExit_MouseEnter(object sender, MouseEventArgs e)
         {
-            BitmapImage ijpm = new BitmapImage(new Uri("./IMG/exit1.png", UriKind.Relative));
-            imgExit.Source = ijpm;
+            BitmapImage bi = new BitmapImage(new Uri("./IMG/exit1.png", UriKind.Relative));
+            imgExit.Source = bi;
         }
         private void imgExit_MouseLeave(object sender, MouseEventArgs e)
         {
-            BitmapImage ijpm = new BitmapImage(new Uri("./IMG/exit.png", UriKind.Relative));
-            imgExit.Source = ijpm;
+            BitmapImage bi = new BitmapImage(new Uri("./IMG/exit.png", UriKind.Relative));
+            imgExit.Source = bi;
         }
         private void imgExit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {

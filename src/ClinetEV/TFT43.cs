@@ -186,9 +186,9 @@ namespace ClinetEV
             if (name != "")
             {
                 //TFTInfo 先把路径解码一次，名称要编码两次才在查询串里保持编码
-                string mdwk = mwin.TFTInfo("AJAX#GET#xb/Android/joinLocalNet.php?sn=" + deviceId + "&name=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(name)) + "&pass=");
-                mdwk = mdwk.Replace("\"", "");
-                if (mdwk.Contains("OK"))
+                string joinret = mwin.TFTInfo("AJAX#GET#xb/Android/joinLocalNet.php?sn=" + deviceId + "&name=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(name)) + "&pass=");
+                joinret = joinret.Replace("\"", "");
+                if (joinret.Contains("OK"))
                 {
                     return true;
                 }
@@ -1370,7 +1370,7 @@ namespace ClinetEV
 
                 int loc;
                 string back,backtmp;
-                string[] naameArray;
+                string[] itemArray;
                 string add = null, add1 = null;
                 int t;
 
@@ -1384,23 +1384,23 @@ namespace ClinetEV
                         back = backtmp.Substring(0, t);
                         back = back.Replace("\"", "");
                      
-                        naameArray = back.Split('}');
+                        itemArray = back.Split('}');
                         int ji = 0;
-                        for (int j = 0; j < naameArray.Length; j++)
+                        for (int j = 0; j < itemArray.Length; j++)
                         {
-                            if (naameArray[j].Contains("check"))
+                            if (itemArray[j].Contains("check"))
                             {
-                                if (naameArray[j].Split(':')[1] == "checked")
+                                if (itemArray[j].Split(':')[1] == "checked")
                                 {
                                     staffContent[j, 2] = "1";
                                     ji++;
                                 }
                                 else staffContent[j, 2] = "0";
                             }
-                            else if (naameArray[j].Contains("txt:"))
+                            else if (itemArray[j].Contains("txt:"))
                             {
-                                loc = naameArray[j].IndexOf(':');
-                                add = naameArray[j].Substring(loc + 1);
+                                loc = itemArray[j].IndexOf(':');
+                                add = itemArray[j].Substring(loc + 1);
                                 if (add != "") staffContent[8, 1] = add;
 
                                 break;
@@ -1423,13 +1423,13 @@ namespace ClinetEV
                         back = backtmp.Substring(0, t);
                         back = back.Replace("\"", "");
 
-                        naameArray = back.Split('}');
-                        for (int j = 0; j < naameArray.Length; j++)
+                        itemArray = back.Split('}');
+                        for (int j = 0; j < itemArray.Length; j++)
                         {
-                            if (!naameArray[j].Contains("txt")) break;
-                            if (naameArray[j].Split(':')[1] != "")
+                            if (!itemArray[j].Contains("txt")) break;
+                            if (itemArray[j].Split(':')[1] != "")
                             {
-                                staffContent[j, 3] = naameArray[j].Split(':')[1];
+                                staffContent[j, 3] = itemArray[j].Split(':')[1];
                             }
                         }
                     }
@@ -1459,12 +1459,12 @@ namespace ClinetEV
                         back = backtmp.Substring(0, t);
                         back = back.Replace("\"", "");
 
-                        naameArray = back.Split('}');
+                        itemArray = back.Split('}');
                         for (int j = 0; j < 5; j++)
                         {
-                            if (!naameArray[j].Contains("txt:")) break;
-                            loc = naameArray[j].IndexOf(':');
-                            add = naameArray[j].Substring(loc + 1);
+                            if (!itemArray[j].Contains("txt:")) break;
+                            loc = itemArray[j].IndexOf(':');
+                            add = itemArray[j].Substring(loc + 1);
                             if (add != "") staffContent[j, 0] = add;
                         }
                     }
@@ -1480,15 +1480,15 @@ namespace ClinetEV
                         back = backtmp.Substring(0, t);
                         back = back.Replace("\"", "");
 
-                        naameArray = back.Split('}');
+                        itemArray = back.Split('}');
 
                         string addx = "./skin/pause.jpg";
                         int j = 3;
-                        if (naameArray[j].Contains("txt:"))
+                        if (itemArray[j].Contains("txt:"))
                         {
-                            if (naameArray[j].Split(':')[1] != "")
+                            if (itemArray[j].Split(':')[1] != "")
                                 {
-                                    add1 = naameArray[j].Split(':')[1];
+                                    add1 = itemArray[j].Split(':')[1];
 
                                     byte[] BFunctionName = System.Text.Encoding.Default.GetBytes(add1);
                                     for (byte i = 0; i < 5; i++)
@@ -1512,11 +1512,11 @@ namespace ClinetEV
 
                         string adde = "./welcom.jpg";
                         j = 4;
-                        if (naameArray[j].Contains("txt:"))
+                        if (itemArray[j].Contains("txt:"))
                         {
-                            if (naameArray[j].Split(':')[1] != "")
+                            if (itemArray[j].Split(':')[1] != "")
                             {
-                                adde = naameArray[j].Split(':')[1];
+                                adde = itemArray[j].Split(':')[1];
 
                                 byte[] BFunctionName = System.Text.Encoding.Default.GetBytes(adde);
                                 for (byte i = 0; i < 5; i++)
@@ -1542,11 +1542,11 @@ namespace ClinetEV
                
                         string addw = "./wait.jpg";
                         j = 5;
-                        if (naameArray[j].Contains("txt:"))
+                        if (itemArray[j].Contains("txt:"))
                         {
-                            if (naameArray[j].Split(':')[1] != "")
+                            if (itemArray[j].Split(':')[1] != "")
                             {
-                                addw = naameArray[j].Split(':')[1];
+                                addw = itemArray[j].Split(':')[1];
 
                                 byte[] BFunctionName = System.Text.Encoding.Default.GetBytes(addw);
                                 for (byte i = 0; i < 5; i++)
@@ -1570,11 +1570,11 @@ namespace ClinetEV
 
                         string addv = "./thank.jpg";
                         j = 8;
-                        if (naameArray[j].Contains("txt:"))
+                        if (itemArray[j].Contains("txt:"))
                         {
-                            if (naameArray[j].Split(':')[1] != "")
+                            if (itemArray[j].Split(':')[1] != "")
                             {
-                                addv = naameArray[j].Split(':')[1];
+                                addv = itemArray[j].Split(':')[1];
 
                                 byte[] BFunctionName = System.Text.Encoding.Default.GetBytes(addv);
                                 for (byte i = 0; i < 5; i++)
@@ -1598,9 +1598,9 @@ namespace ClinetEV
                         }
                         j = 0;
                         netmainpic = "";
-                        if (naameArray[j].Contains("txt:"))
+                        if (itemArray[j].Contains("txt:"))
                         {
-                            netmainpic = naameArray[j].Split(':')[1];
+                            netmainpic = itemArray[j].Split(':')[1];
                         }
                         
                     }
@@ -1688,7 +1688,7 @@ namespace ClinetEV
             PictureBox pb0 = new PictureBox();
 
             string cachaPath="";
-            string Functionlasend_Name = "./skin/1.jpg";
+            string mainPicName = "./skin/1.jpg";
 
             if ((additionfile != null)&&(additionfile!=""))
             {
@@ -1719,7 +1719,7 @@ namespace ClinetEV
                 }
                 if (File.Exists(cachaPath + "\\main.jpg"))
                 {
-                    Functionlasend_Name = cachaPath+"\\main.jpg";
+                    mainPicName = cachaPath+"\\main.jpg";
                 }
             }
 
@@ -1728,13 +1728,13 @@ namespace ClinetEV
                 string picName = mwin.TFTInfo("DOWN#OTHER#" + netmainpic);
                 if (picName != "")
                 {
-                    Functionlasend_Name = picName;
+                    mainPicName = picName;
                 }
             }
 
             string newpicpath="\\newpicBackFile.bmp";
 
-            CommFun.ScaleBitmap(Functionlasend_Name, newpicpath, 480, 272);
+            CommFun.ScaleBitmap(mainPicName, newpicpath, 480, 272);
 
             pb1.Load(newpicpath);
             string tuname = "./skin/photo.png";
@@ -1792,11 +1792,11 @@ namespace ClinetEV
                     SolidBrush mainBrush = new SolidBrush(MT.colors[i]);
                     Font mainFont = new Font("微软雅黑", MT.FontSize[i], FontStyle.Bold, GraphicsUnit.Pixel);
 
-                    int itleTxtAreaWidth = MT.info_x[i] - MT.title_x[i];
+                    int titleTxtAreaWidth = MT.info_x[i] - MT.title_x[i];
 
-                    if (itleTxtAreaWidth > 0)
-                        graphics1.DrawString(staffContent[i, 0], mainFont, mainBrush, new Rectangle(MT.title_x[i], MT.textline_y[i], itleTxtAreaWidth, MT.lineheight[i]));
-                    graphics1.DrawString(staffContent[i, 1], mainFont, mainBrush, new Rectangle(MT.info_x[i], MT.textline_y[i], MT.linewidth[i] - itleTxtAreaWidth, MT.lineheight[i]));
+                    if (titleTxtAreaWidth > 0)
+                        graphics1.DrawString(staffContent[i, 0], mainFont, mainBrush, new Rectangle(MT.title_x[i], MT.textline_y[i], titleTxtAreaWidth, MT.lineheight[i]));
+                    graphics1.DrawString(staffContent[i, 1], mainFont, mainBrush, new Rectangle(MT.info_x[i], MT.textline_y[i], MT.linewidth[i] - titleTxtAreaWidth, MT.lineheight[i]));
 
 
                 }
@@ -1920,11 +1920,10 @@ namespace ClinetEV
         {
             try
             {
-                string filestr1 = filestr;
-                String[] secstr = filestr1.Split('\n');
-                for (int l123 = 0; l123 < secstr.Length; l123++)
+                String[] secstr = filestr.Split('\n');
+                for (int i = 0; i < secstr.Length; i++)
                 {
-                    string lx = secstr[l123];
+                    string lx = secstr[i];
                     string secstr2 = lx.Replace("\r", "");
                     if (secstr2.Contains("linewidth")) {
                         try{
