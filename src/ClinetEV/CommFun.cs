@@ -502,8 +502,7 @@ namespace ClinetEV
                 // giving true. A UNC path \\server\x has a host, giving false. Relative paths fail
                 // to parse and count as local.
                 Uri url = new Uri(path);
-                bool flag = url.Host.Equals(string.Empty);
-                return flag;
+                return url.Host.Equals(string.Empty);
             }
             catch
             {

@@ -124,7 +124,7 @@ namespace ClinetEV
             }
             finally
             {
-                if (read != null) ((IDisposable)read).Dispose();
+                if (read != null) read.Dispose();
             }
             
             return responseData;
@@ -186,7 +186,7 @@ namespace ClinetEV
             }
             finally
             {
-                if (read != null) ((IDisposable)read).Dispose();
+                if (read != null) read.Dispose();
             }
 
             return responseData;
@@ -246,7 +246,7 @@ namespace ClinetEV
             }
             finally
             {
-                if (read != null) ((IDisposable)read).Dispose();
+                if (read != null) read.Dispose();
             }
 
             return responseData;
@@ -308,7 +308,7 @@ namespace ClinetEV
             }
             finally
             {
-                if (read != null) ((IDisposable)read).Dispose();
+                if (read != null) read.Dispose();
             }
 
             return responseData;

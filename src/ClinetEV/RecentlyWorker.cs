@@ -20,16 +20,14 @@ namespace ClinetEV
             // the file the list starts empty.
             if (File.Exists("Recent.txt"))
             {
-                string[] com = CommFun.TextFileRead("Recent.txt").Split(new char[] { "\n".ToCharArray()[0] });
-                string[] array = com;
-                for (int i = 0; i < array.Length; i++)
+                string[] com = CommFun.TextFileRead("Recent.txt").Split('\n');
+                for (int i = 0; i < com.Length; i++)
                 {
-                    string st = array[i];
+                    string st = com[i];
                     // Stripping "\r" lets both "\n" and "\r\n" line endings load. Blank lines are
                     // skipped.
                     string st2 = st.Replace("\r", "").Trim();
-                    bool flag = st2 == "";
-                    if (!flag)
+                    if (st2 != "")
                     {
                         this.namelist.Add(st2);
                     }
@@ -42,12 +40,10 @@ namespace ClinetEV
         {
             // A number already listed is ignored. It keeps its place and the file is not
             // rewritten.
-            bool flag = this.namelist.Contains(num);
-            if (!flag)
+            if (!this.namelist.Contains(num))
             {
                 this.namelist.Add(num);
-                bool flag2 = this.namelist.Count > 5;
-                if (flag2)
+                if (this.namelist.Count > 5)
                 {
                     // The loaded list can hold more than five entries, so seven entries drop the
                     // first two.

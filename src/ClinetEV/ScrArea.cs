@@ -15,7 +15,7 @@ namespace ClinetEV
         public ScrArea()
         {
             top = 0;
-            width = 0;
+            left = 0;
             width = (int)SystemParameters.WorkArea.Width;
             height = (int)SystemParameters.WorkArea.Height;
         }

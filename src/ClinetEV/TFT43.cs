@@ -1229,7 +1229,7 @@ namespace ClinetEV
             {
                 string path = "./downpic/";
                 System.Drawing.Bitmap b1 = new System.Drawing.Bitmap(picName);
-                System.Drawing.Bitmap bs = new System.Drawing.Bitmap((System.Drawing.Image)b1, 480, 272);
+                System.Drawing.Bitmap bs = new System.Drawing.Bitmap(b1, 480, 272);
                 bs.Save(path + saveName, System.Drawing.Imaging.ImageFormat.Jpeg);
                 bs.Dispose();
                 b1.Dispose();
@@ -1876,7 +1876,7 @@ namespace ClinetEV
         }
 
 
-    private void xcy()
+        private void drawMsgFileText()
         {
            string backdat = this.backdat;
  
