@@ -1,5 +1,5 @@
 // 替身：评价器串口驱动 EvaDrive.UartPort 的替代实现（本机没有厂商驱动库）。
-// 帧全部取自项目自己的 Clent2/Uart.cs：探测、按键、等待时间、广告规则与时间、登录帧，
+// 帧全部取自项目自己的 src/Clent2/Uart.cs：探测、按键、等待时间、广告规则与时间、登录帧，
 // 回复由 Uart.AnalyReciveDat 解析。4.3寸机型（TFT43_BMP、TFT43_ICL）的图片与名单传输帧
 // 没有任何文件给出：有评价器应答时本替身报告普通机型 "NORMAL"，不进入那些分支。
 using System;
